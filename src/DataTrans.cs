@@ -196,9 +196,8 @@ namespace BizComm
                             /* 正文  */
                             writer.Write(encryptmsg);
 
-                            // GetBuffer returns the stream's internal array, which can be longer
-                            // than the bytes written.
-                            requestPackage = ms.GetBuffer();
+                            // ToArray holds only the bytes written, so the package ends with its body.
+                            requestPackage = ms.ToArray();
                         }
                     }
                 }
@@ -232,7 +231,7 @@ namespace BizComm
                             /* 正文  */
                             writer.Write(encryptmsg);
 
-                            requestPackage = ms.GetBuffer();
+                            requestPackage = ms.ToArray();
                         }
                     }
                 }

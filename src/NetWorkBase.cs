@@ -250,8 +250,7 @@ namespace BizComm
         }
 
         /// <summary>
-        /// Reads until Read returns 0. GetBuffer can return trailing unused capacity beyond the
-        /// bytes read.
+        /// Reads until Read returns 0 and returns exactly the bytes read.
         /// </summary>
         private byte[] CopyStream_ToByte(Stream source)
         {
@@ -268,7 +267,7 @@ namespace BizComm
                 }
                 while (num > 0);
 
-                result = dest.GetBuffer();
+                result = dest.ToArray();
             }
 
             return result;
