@@ -16,6 +16,7 @@ namespace BizComm.Tests
             TextReader stdin = Console.In;
             TextWriter stdout = Console.Out;
             bool before = GlobalInfo.g_bIsInitFundsPwd;
+            enEncryptType encrypt = GlobalInfo.g_enIsEncrypt;
             StringWriter output = new StringWriter();
             using (TestListener listener = new TestListener(body => Encoding.UTF8.GetBytes(reply)))
             {
@@ -30,6 +31,7 @@ namespace BizComm.Tests
                     Console.SetIn(stdin);
                     Console.SetOut(stdout);
                     GlobalInfo.g_bIsInitFundsPwd = before;
+                    GlobalInfo.g_enIsEncrypt = encrypt;
                 }
 
                 Assert.Equal(new string[] { null, "S1" }, listener.Sessions);
