@@ -36,9 +36,10 @@ namespace BizComm.Tests
                         return;
                     }
 
-                    MemoryStream body = new MemoryStream();
-                    context.Request.InputStream.CopyTo(body);
-                    Bodies.Add(body.ToArray());
+                    MemoryStream stream = new MemoryStream();
+                    context.Request.InputStream.CopyTo(stream);
+                    byte[] body = stream.ToArray();
+                    Bodies.Add(body);
                     Cookie session = context.Request.Cookies["JSESSIONID"];
                     Sessions.Add(session == null ? null : session.Value);
                     if (session == null)
@@ -46,7 +47,7 @@ namespace BizComm.Tests
                         context.Response.AppendHeader("Set-Cookie", "JSESSIONID=S1; Path=/");
                     }
 
-                    byte[] reply = answer(body.ToArray());
+                    byte[] reply = answer(body);
                     context.Response.OutputStream.Write(reply, 0, reply.Length);
                     context.Response.Close();
                 }
