@@ -252,6 +252,8 @@ namespace BizComm
                                 }
                             }
 
+                            // Nested lists are looked up under this row's own position among its namesakes.
+                            int iRow = nodesecond.SelectNodes("preceding-sibling::" + nodesecond.Name).Count + 1;
                             List<object> items = new List<object>();
                             foreach (XmlNode nodechild in nodesecond.ChildNodes)
                             {
@@ -264,7 +266,7 @@ namespace BizComm
                                             // A single child that itself has children is treated
                                             // as a nested list. A single text node stays a plain
                                             // value.
-                                            DataTable tmpChild = this.GetNodes_Table(string.Format("{0}/{1}/{2}", path, nodesecond.Name, nodechild.Name));
+                                            DataTable tmpChild = this.GetNodes_Table(string.Format("{0}/{1}[{3}]/{2}", path, nodesecond.Name, nodechild.Name, iRow));
                                             items.Add(tmpChild);
                                         }
                                         else
@@ -274,7 +276,7 @@ namespace BizComm
                                     }
                                     else if (nodechild.ChildNodes.Count > 1)
                                     {
-                                        DataTable tmpChild = this.GetNodes_Table(string.Format("{0}/{1}/{2}", path, nodesecond.Name, nodechild.Name));
+                                        DataTable tmpChild = this.GetNodes_Table(string.Format("{0}/{1}[{3}]/{2}", path, nodesecond.Name, nodechild.Name, iRow));
                                         items.Add(tmpChild);
                                     }
                                 }

@@ -49,12 +49,15 @@ namespace BizComm.Tests
         [Fact]
         public void RowHoldingListBecomesNestedTable()
         {
-            XmlData xml = new XmlData("<R><L><ROW><A>1</A><SUB><ITEM><X>a</X></ITEM><ITEM><X>b</X></ITEM></SUB></ROW></L></R>");
+            XmlData xml = new XmlData("<R><L><ROW><A>1</A><SUB><ITEM><X>a</X></ITEM><ITEM><X>b</X></ITEM></SUB></ROW>"
+                + "<ROW><A>2</A><SUB><ITEM><X>c</X></ITEM></SUB></ROW></L></R>");
             DataTable table = xml.GetNodes_Table("R/L");
             Assert.Equal("1", table.Rows[0]["A"]);
             DataTable nested = Assert.IsType<DataTable>(table.Rows[0]["SUB"]);
             Assert.Equal(2, nested.Rows.Count);
             Assert.Equal("b", nested.Rows[1]["X"]);
+            nested = Assert.IsType<DataTable>(table.Rows[1]["SUB"]);
+            Assert.Equal("c", nested.Rows[0]["X"]);
         }
     }
 }
