@@ -163,7 +163,7 @@ namespace BizComm
                 request.ServicePoint.Expect100Continue = false;
 
                 newStream = request.GetRequestStream();
-                newStream.Write(indata, 0, Convert.ToInt32(indata.Length));
+                newStream.Write(indata, 0, indata.Length);
                 newStream.Close();
 
                 response = (HttpWebResponse)request.GetResponse();
@@ -234,19 +234,19 @@ namespace BizComm
         {
             MemoryStream dest = new MemoryStream();
 
-            MemoryStream aa = new MemoryStream();
+            MemoryStream result = new MemoryStream();
             int num = 1024 * 1;
             do
             {
                 byte[] bytes = new byte[num];
                 num = source.Read(bytes, 0, bytes.Length);
-                aa.Write(bytes, 0, num);
+                result.Write(bytes, 0, num);
             }
             while (num > 0);
-            aa.WriteTo(dest);
+            result.WriteTo(dest);
 
             dest.Seek(0, SeekOrigin.Begin);
-            return aa;
+            return result;
         }
 
         /// <summary>
