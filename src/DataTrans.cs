@@ -117,10 +117,9 @@ namespace BizComm
                         return;
                     }
 
-                    MyDictionary<string, object> resultdir = new MyDictionary<string, object>();
                     // Each child of the reply node becomes a text entry, including the result list
                     // node, whose entry holds only its flattened inner text.
-                    resultdir = t.GetNodes_Dir(string.Format("{0}/{1}", SystemKey.xml_resp_tpme, SystemKey.xml_resp_rep));
+                    MyDictionary<string, object> resultdir = t.GetNodes_Dir(string.Format("{0}/{1}", SystemKey.xml_resp_tpme, SystemKey.xml_resp_rep));
                     object resultobj = t.GetNodes_Table(string.Format("{0}/{1}/{2}", SystemKey.xml_resp_tpme, SystemKey.xml_resp_rep, SystemKey.xml_resp_resultlist));
 
                     // The flattened text entry for the result list is replaced by the parsed
@@ -191,7 +190,7 @@ namespace BizComm
                             writer.Write(encoder.GetBytes(GlobalInfo.g_szSrvKey));
 
                             /* 正文长度  */
-                            writer.Write(Convert.ToInt32(encryptmsg.Length));
+                            writer.Write(encryptmsg.Length);
 
                             /* 正文  */
                             writer.Write(encryptmsg);
@@ -226,7 +225,7 @@ namespace BizComm
                             writer.Write(encoder.GetBytes(GlobalInfo.g_szSrvKey));
 
                             /* 正文长度  */
-                            writer.Write(Convert.ToInt32(encryptmsg.Length));
+                            writer.Write(encryptmsg.Length);
 
                             /* 正文  */
                             writer.Write(encryptmsg);
